@@ -10,7 +10,6 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using Clients.Dejavoo.Models.CallBack;
 using LazyCache;
 using Plugin.Sdk.Wpf.Services;
 using ReactiveUI;

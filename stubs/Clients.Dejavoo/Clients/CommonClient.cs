@@ -1,0 +1,24 @@
+// Stand-in for the maker's client library of the terminal server's REST API: the HTTP part.
+using Clients.Dejavoo.Interfaces;
+using Clients.Dejavoo.Models.Configs;
+using RestSharp;
+
+namespace Clients.Dejavoo.Clients;
+
+public class CommonClient : ICommonClient
+{
+    private readonly DejavooClientConfig _config;
+
+    public CommonClient(DejavooClientConfig config)
+    {
+        _config = config;
+    }
+
+    public IRestResponse<T> Post<T>(string name, object body) where T : new()
+    {
+        var client = new RestClient(_config.Server.TrimEnd('/'));
+        var request = new RestRequest("v2/Payment/" + name, Method.POST);
+        request.AddJsonBody(body);
+        return client.Execute<T>(request);
+    }
+}
