@@ -41,11 +41,14 @@ public class TerminalServer : IDisposable
     /// <summary>Base address, e.g. http://127.0.0.1:17070/.</summary>
     public string Url { get; }
 
+    /// <summary>Where the request lines go; the console unless the starter says otherwise.</summary>
+    public TextWriter Log { get; set; } = Console.Out;
+
     public void Start()
     {
         _listener.Start();
         new Thread(Loop) { IsBackground = true }.Start();
-        Console.WriteLine($"Terminal server listening on {Url} (terminals: {string.Join(", ", _o.Terminals.Keys)})");
+        Log.WriteLine($"Terminal server listening on {Url} (terminals: {string.Join(", ", _o.Terminals.Keys)})");
     }
 
     public void Stop()
@@ -108,7 +111,7 @@ public class TerminalServer : IDisposable
         if (tpn == null || !_o.Terminals.TryGetValue(tpn, out var key) || key != (string)req["Authkey"])
         {
             answer = new JObject { ["GeneralResponse"] = General("0002", "DECLINED", "Unknown terminal or wrong auth key") };
-            Log(name, tpn, refId, amount, answer, "-");
+            Print(name, tpn, refId, amount, answer, "-");
             return answer;
         }
 
@@ -174,7 +177,7 @@ public class TerminalServer : IDisposable
                 break;
         }
 
-        Log(name, tpn, refId, amount, answer, (string)answer["BatchNumber"] ?? t.Batch.ToString());
+        Print(name, tpn, refId, amount, answer, (string)answer["BatchNumber"] ?? t.Batch.ToString());
         return answer;
     }
 
@@ -194,6 +197,6 @@ public class TerminalServer : IDisposable
     private static JObject General(string code, string message, string detail) =>
         new JObject { ["StatusCode"] = code, ["Message"] = message, ["DetailedMessage"] = detail };
 
-    private static void Log(string name, string tpn, string refId, decimal amount, JObject answer, string batch) =>
-        Console.WriteLine($"{DateTime.Now:HH:mm:ss} {name} tpn={tpn} ref={refId} amount={amount} status={answer["GeneralResponse"]?["StatusCode"]} batch={batch}");
+    private void Print(string name, string tpn, string refId, decimal amount, JObject answer, string batch) =>
+        Log.WriteLine($"{DateTime.Now:HH:mm:ss} {name} tpn={tpn} ref={refId} amount={amount} status={answer["GeneralResponse"]?["StatusCode"]} batch={batch}");
 }

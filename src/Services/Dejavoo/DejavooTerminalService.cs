@@ -500,6 +500,8 @@ namespace Plugin.App.Services.Dejavoo
             // accepted the change.
             UpdateDonation(operationService, order, tipsType, data, tip);
 
+            _printService.PrintAdjustTipCheque(payment);
+
             _logger.Information("[DejavooTerminal][{Method}]", nameof(AdjustTipToPayment));
         }
 

@@ -97,6 +97,26 @@ namespace Plugin.App.Wpf.Views
                         x => x.SearchedPaymentList.ItemsSource
                     )
                     .DisposeWith(disposable);
+                // The keypad runs the view model's commands: digits and backspace edit the card
+                // code or the tip, whichever the selection makes active.
+                this.OneWayBind(
+                        ViewModel,
+                        x => x.KeyboardEnterNumberCommand,
+                        x => x.Keypad.EnterNumberCommand
+                    )
+                    .DisposeWith(disposable);
+                this.OneWayBind(
+                        ViewModel,
+                        x => x.KeyboardBackspaceCommand,
+                        x => x.Keypad.BackspaceCommand
+                    )
+                    .DisposeWith(disposable);
+                this.OneWayBind(
+                        ViewModel,
+                        x => x.KeyboardClearCommand,
+                        x => x.Keypad.ClearCommand
+                    )
+                    .DisposeWith(disposable);
                 this.BindCommand(
                         ViewModel,
                         x => x.CloseCommand,
