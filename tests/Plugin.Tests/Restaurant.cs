@@ -93,7 +93,7 @@ namespace Plugin.Tests
 
         /// <summary>A sale posted by another client, as a courier's terminal does.</summary>
         public ResponseData Sale(string tpn, string authKey, decimal amount, string referenceId, string invoice, decimal tip = 0) =>
-            new PaymentClient(new CommonClient(new DejavooClientConfig { Server = Server.Url }))
+            new PaymentClient(new CommonClient(() => new DejavooClientConfig { Server = Server.Url }))
                 .Sale(new DejavooBody(tpn, authKey, amount, referenceId, invoice) { TipAmount = tip }).Data;
 
         /// <summary>Waits until the condition holds, at most the given seconds.</summary>
