@@ -29,7 +29,7 @@ namespace FrontHost
         private readonly string _configs, _logs;
         private readonly List<Order> _orders = new();
         private readonly Restaurant _restaurant = new() { Name = "Corner Bistro", Address = "12 Harbour Street" };
-        private readonly User _admin = new("Administrator"), _cashier = new("Cashier");
+        private readonly User _admin = new("Administrator");
         private readonly List<PaymentType> _types = new();
         private readonly List<DonationType> _donTypes = new();
         private readonly Dictionary<string, IPaymentProcessor> _processors = new();

@@ -79,7 +79,9 @@ namespace Plugin.Sdk.Extensions
         {
             try
             {
-                return typeof(IDisposable).IsAssignableFrom(type) || true;
+                // Checking an interface makes the runtime lay the type out, which fails for such types.
+                _ = typeof(IDisposable).IsAssignableFrom(type);
+                return true;
             }
             catch (TypeLoadException)
             {
