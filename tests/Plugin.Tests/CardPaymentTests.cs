@@ -47,7 +47,8 @@ namespace Plugin.Tests
             var output = restaurant.Run("order 25", "pay 1");
 
             Assert.Contains("Error: Failed to make a payment through the payment terminal. (Only partial payment available).", output);
-            Assert.Contains("Return tpn=TPN1", restaurant.ServerLog);
+            Assert.Matches("Return tpn=TPN1 ref=\\S+ amount=10 status=0000", restaurant.ServerLog);
+            Assert.DoesNotContain("could not be returned", output);
             Assert.Empty(restaurant.Order(1).Payments);
             Assert.Empty(restaurant.Order(1).Donations);
         }

@@ -102,11 +102,11 @@ namespace Plugin.App.Services.Dejavoo
                             var payData = GetPayData(item);
                             // Tips are linked to the card payment by ReferenceId. For example,
                             // tips of 2.00 and 3.00 carrying the payment's reference id give Tip
-                            // 5.00, and no match gives 0. Null reference ids compare equal, so
-                            // tips without readable data match a payment without readable data.
+                            // 5.00, and no match gives 0. A payment without a readable reference
+                            // id matches no tips.
                             var tip = order.Donations
                                 .Where(tips => tips.Type.Id == tipsType.Id)
-                                .Where(tips => GetPayData(tips)?.ReferenceId == payData?.ReferenceId)
+                                .Where(tips => payData?.ReferenceId != null && GetPayData(tips)?.ReferenceId == payData.ReferenceId)
                                 .Sum(tips => tips.Sum);
                             // CardLast4 is null when the payment's data cannot be read.
                             return new DejavooPayment

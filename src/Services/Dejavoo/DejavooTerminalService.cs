@@ -63,14 +63,14 @@ namespace Plugin.App.Services.Dejavoo
 
             foreach (var terminal in configData.Terminals)
             {
-                // Pages through the terminal's transaction list in windows of 500: 1-501,
-                // 501-1001, and so on up to 4001-4501. Any failure, empty page or non-approved
+                // Pages through the terminal's transaction list in windows of 500: 1-500,
+                // 501-1000, and so on up to 4001-4500. Any failure, empty page or non-approved
                 // general status stops paging for this terminal only; the next terminal is still
                 // queried.
                 for (var i = 1; i < 4500; i += 500)
                 {
                     var start = i;
-                    var end = i + 500;
+                    var end = i + 499;
                     var body = new StatusListBody
                     {
                         Authkey = terminal.AuthKey,
@@ -297,12 +297,20 @@ namespace Plugin.App.Services.Dejavoo
                 throw new PaymentActionFailedException(error);
             }
 
-            // Status "0001" means the card covered only part of the amount. The partial charge is
-            // returned at once, so the guest is not charged for a payment that is then refused.
+            // Status "0001" means the card covered only part of the amount. The partially approved
+            // amount is returned at once, so the guest is not charged for a payment that is then
+            // refused; a return the terminal does not approve is added to the error.
             if (generalResponse.StatusCode == "0001")
             {
                 var error = "Failed to make a payment through the payment terminal. (Only partial payment available).\nTo successfully pay using this card, you need to create a payment with the amount of the card balance.";
-                _paymentClient.Return(body);
+                body.Amount = data.Amounts?.Amount ?? body.Amount;
+                var returnResult = _paymentClient.Return(body);
+                var returnCode = returnResult.Data?.GeneralResponse?.StatusCode;
+                if (returnResult.StatusCode == 0 || !returnResult.IsSuccessful || returnResult.Data?.GeneralResponse == null
+                    || returnCode != "0000" && returnCode != null)
+                {
+                    error += "\nThe partially approved amount could not be returned through the payment terminal.";
+                }
 
                 _printService.ErrorPrint(data, error);
 

@@ -86,12 +86,12 @@ namespace Plugin.App.Wpf.ViewModels
                 }));
             
             // Searches only once exactly four digits are entered. The 500 ms throttle waits for
-            // input to settle, so a fast fourth keypress followed by an edit does not search
-            // twice.
+            // input to settle before the length is checked, so a fast fourth keypress followed by
+            // an edit searches nothing.
             loadDisposable.Add(
                 this.WhenAnyValue(x => x.CardCode)
-                    .Where(x => !string.IsNullOrWhiteSpace(x) && x.Length == 4)
                     .Throttle(TimeSpan.FromMilliseconds(500))
+                    .Where(x => !string.IsNullOrWhiteSpace(x) && x.Length == 4)
                     .Subscribe(x => SearchObservable(x)));
 
             // An emptied card field resets the selection, the tip and the result list.

@@ -43,12 +43,14 @@ namespace Plugin.App.Wpf.Views
                 this.Bind(ViewModel, x => x.CardCode, x => x.Last4Input.Text)
                     .DisposeWith(disposable);
                 // Tips are shown with a dollar sign and two decimals, e.g. 3.5 becomes "$3.50";
-                // the binding is one way, so the text box does not write back to Tips.
-                this.OneWayBind(
+                // a typed amount, with or without the dollar sign, is written back to Tips, and
+                // text that is not a number leaves Tips as it is.
+                this.Bind(
                         ViewModel,
                         x => x.Tips,
                         x => x.TipsInput.Text,
-                        x => $"${x:F2}"
+                        x => $"${x:F2}",
+                        x => decimal.TryParse(x?.TrimStart('$'), out var tips) ? tips : ViewModel.Tips
                     )
                     .DisposeWith(disposable);
                 this.OneWayBind(
