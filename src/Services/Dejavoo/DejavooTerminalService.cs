@@ -305,9 +305,9 @@ namespace Plugin.App.Services.Dejavoo
                 var error = "Failed to make a payment through the payment terminal. (Only partial payment available).\nTo successfully pay using this card, you need to create a payment with the amount of the card balance.";
                 body.Amount = data.Amounts?.Amount ?? body.Amount;
                 var returnResult = _paymentClient.Return(body);
-                var returnCode = returnResult.Data?.GeneralResponse?.StatusCode;
-                if (returnResult.StatusCode == 0 || !returnResult.IsSuccessful || returnResult.Data?.GeneralResponse == null
-                    || returnCode != "0000" && returnCode != null)
+                var returnResponse = returnResult.Data?.GeneralResponse;
+                if (returnResult.StatusCode == 0 || !returnResult.IsSuccessful || returnResponse == null
+                    || returnResponse.StatusCode != "0000" && returnResponse.StatusCode != null)
                 {
                     error += "\nThe partially approved amount could not be returned through the payment terminal.";
                 }
