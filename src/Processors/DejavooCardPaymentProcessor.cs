@@ -58,7 +58,7 @@ namespace Plugin.App.Processors
                 _logger.Information("Call {MethodName}", nameof(Pay));
                 _terminalService.Pay(order,paymentItem, context, operationService);
             }
-            catch (PaymentActionFailedException e)
+            catch (PaymentActionFailedException)
             {
                 throw;
             }
@@ -139,7 +139,7 @@ namespace Plugin.App.Processors
                 _logger.Information("Call {MethodName}", nameof(ReturnPayment));
                 _terminalService.Cancel(orderId, context);
             }
-            catch (PaymentActionFailedException e)
+            catch (PaymentActionFailedException)
             {
                 throw;
             }

@@ -52,16 +52,16 @@ namespace Plugin.App.Processors
         {
             try
             {
-                var topUpData = context.GetCustomData();
+                var customData = context.GetCustomData();
 
-                if (string.IsNullOrWhiteSpace(topUpData))
+                if (string.IsNullOrWhiteSpace(customData))
                 {
                     // An empty or whitespace custom data string marks a cashier adding the type by
                     // hand.
                     throw new PaymentActionFailedException("This payment type cannot be added manually.");
                 }
             }
-            catch (PaymentActionFailedException e)
+            catch (PaymentActionFailedException)
             {
                 throw;
             }

@@ -97,16 +97,16 @@ namespace Plugin.App.Processors
         {
             try
             {
-                var topUpData = context.GetCustomData();
+                var customData = context.GetCustomData();
 
                 // An empty or whitespace custom data string marks a cashier adding the type by
                 // hand.
-                if (string.IsNullOrWhiteSpace(topUpData))
+                if (string.IsNullOrWhiteSpace(customData))
                 {
                     throw new PaymentActionFailedException("This payment type cannot be added manually.");
                 }
             }
-            catch (PaymentActionFailedException e)
+            catch (PaymentActionFailedException)
             {
                 throw;
             }
