@@ -43,9 +43,7 @@ namespace Plugin.App.Services.Dejavoo
 
         public IPaymentType GetCardType()
         {
-            var typeKey = DejavooCardPaymentProcessor.SystemKey;
-            
-            return GetPaymentTypeByKey(typeKey);
+            return GetPaymentTypeByKey(DejavooCardPaymentProcessor.SystemKey);
         }
         
         
@@ -53,18 +51,14 @@ namespace Plugin.App.Services.Dejavoo
         {
             // The tip type is found only by its exact name, and null is returned when no payment
             // type has that name.
-            _ = DejavooTipPaymentProcessor.SystemKey;
             return _operationService.GetPaymentTypes().FirstOrDefault(item => item.Name == "Credit Card Tips");
-            
         }
         
         public IPaymentType GetFeeType()
         {
-            _ = DejavooFeePaymentProcessor.SystemKey;
             // Lookup is by exact name, as with the tip type, and it returns null when nothing
             // matches.
             return _operationService.GetPaymentTypes().FirstOrDefault(item => item.Name == "CC Processing Fee");
-            
         }
 
         public DejavooPayData GetPayData(IPaymentItem paymentItem)
