@@ -69,14 +69,12 @@ namespace Plugin.App.Services.Dejavoo
                 // queried.
                 for (var i = 1; i < 4500; i += 500)
                 {
-                    var start = i;
-                    var end = i + 499;
                     var body = new StatusListBody
                     {
                         Authkey = terminal.AuthKey,
                         Tpn = terminal.Tpn,
-                        TransactionFromIndex = start,
-                        TransactionToIndex = end,
+                        TransactionFromIndex = i,
+                        TransactionToIndex = i + 499,
                     };
 
                     var result = _paymentClient.StatusList(body);
@@ -596,7 +594,7 @@ namespace Plugin.App.Services.Dejavoo
                 // External types carry the pay data as custom data, and card types carry it in
                 // CardNumber. That is how GetPayData can find the link for later deletion. For any
                 // other kind of type, nothing is added after the old donation is removed.
-                if (type.Kind == Resto.Front.Api.Data.Payments.PaymentTypeKind.External)
+                if (type.Kind == PaymentTypeKind.External)
                 {
                     var paymentItemAdditionalData = new ExternalPaymentItemAdditionalData
                     {
@@ -607,9 +605,9 @@ namespace Plugin.App.Services.Dejavoo
 
                     _logger.Information("[AddDonation] Id:{Id} Name:{Name} Sum:{Sum}", result.Id, result.Type.Name, result.Sum);
                 }
-                else if(type.Kind == Resto.Front.Api.Data.Payments.PaymentTypeKind.Card)
+                else if(type.Kind == PaymentTypeKind.Card)
                 {
-                    var paymentItemAdditionalData = new Resto.Front.Api.Data.Payments.CardPaymentItemAdditionalData
+                    var paymentItemAdditionalData = new CardPaymentItemAdditionalData
                     {
                         CardNumber = data.ToJson(),
                     };
