@@ -140,7 +140,7 @@ namespace Plugin.App.Services.Dejavoo
             {
                 if (!string.IsNullOrWhiteSpace(description))
                 {
-                    markup.Add(new XElement("left", description ?? string.Empty));
+                    markup.Add(new XElement("left", description));
                 }
 
                 return markup;
@@ -151,19 +151,19 @@ namespace Plugin.App.Services.Dejavoo
             if (responseData.GeneralResponse != null)
             {
                 markup.Add(new XElement("left",
-                    new XElement("f2", responseData.GeneralResponse?.DetailedMessage?.ToUpper() ?? string.Empty)));
+                    new XElement("f2", responseData.GeneralResponse.DetailedMessage?.ToUpper() ?? string.Empty)));
             }
 
             if (!string.IsNullOrWhiteSpace(description))
             {
-                markup.Add(new XElement("left", description ?? string.Empty));
+                markup.Add(new XElement("left", description));
             }
 
             if (responseData.GeneralResponse != null)
             {
                 markup.Add(new XElement("np"));
-                markup.Add(new XElement("pair", new XAttribute("left", $"Resp: {responseData.GeneralResponse?.Message ?? string.Empty}"),
-                new XAttribute("right", $"Code: {responseData.GeneralResponse?.StatusCode ?? string.Empty}")));
+                markup.Add(new XElement("pair", new XAttribute("left", $"Resp: {responseData.GeneralResponse.Message ?? string.Empty}"),
+                new XAttribute("right", $"Code: {responseData.GeneralResponse.StatusCode ?? string.Empty}")));
             }
 
             markup.Add(new XElement("np"));
@@ -179,9 +179,9 @@ namespace Plugin.App.Services.Dejavoo
             if (responseData.CardData != null)
             {
                 markup.Add(new XElement("pair", new XAttribute("left",
-                    responseData.CardData?.CardType?.ToUpper() ?? string.Empty), new XAttribute("right", string.Empty)));
+                    responseData.CardData.CardType?.ToUpper() ?? string.Empty), new XAttribute("right", string.Empty)));
                 markup.Add(new XElement("pair", new XAttribute("left", "Card number:"),
-                    new XAttribute("right", $"*{responseData.CardData?.Last4 ?? string.Empty}")));
+                    new XAttribute("right", $"*{responseData.CardData.Last4 ?? string.Empty}")));
             }
 
             // RefID, Trans # and Batch # lines are always printed, with empty values when the
@@ -193,8 +193,8 @@ namespace Plugin.App.Services.Dejavoo
                 // Amount is written as "USD $" plus the decimal's default ToString, so 12.5 prints
                 // as "USD $12.5".
                 markup.Add(new XElement("pair",
-                    new XAttribute("left", $"AMOUNT"),
-                    new XAttribute("right", $"USD ${responseData.Amounts?.Amount.ToString() ?? string.Empty}")));
+                    new XAttribute("left", "AMOUNT"),
+                    new XAttribute("right", $"USD ${responseData.Amounts.Amount}")));
             }
 
             markup.Add(new XElement("pair",
@@ -204,7 +204,7 @@ namespace Plugin.App.Services.Dejavoo
             if (responseData.GeneralResponse != null)
             {
                 markup.Add(new XElement("left",
-                    new XElement("f2", responseData.GeneralResponse?.Message?.ToUpper() ?? string.Empty)));
+                    new XElement("f2", responseData.GeneralResponse.Message?.ToUpper() ?? string.Empty)));
             }
 
             return markup;
@@ -233,7 +233,7 @@ namespace Plugin.App.Services.Dejavoo
                 markup.Add(new XElement("pair", new XAttribute("left", "Resp:"), new XAttribute("right", "APPROVAL $" + (payData.AuthCode ?? string.Empty))));
                 markup.Add(new XElement("pair",
                     new XAttribute("left", "AMOUNT"),
-                    new XAttribute("right", "USD $" + (payment.Sum.ToString() ?? string.Empty))));
+                    new XAttribute("right", "USD $" + payment.Sum)));
                 markup.Add(new XElement("pair",
                     new XAttribute("left", "Trans #" + (payData.TransactionNumber ?? string.Empty)),
                     new XAttribute("right", "Batch #" + (payData.BatchNumber ?? string.Empty))));
