@@ -24,7 +24,7 @@ namespace Plugin.App.Wpf.Controls
             _view = view;
             _disposables = new CompositeDisposable();
         }
-        public string UrlPathSegment => $"{nameof(NumericKeypadViewModel)}";
+        public string UrlPathSegment => nameof(NumericKeypadViewModel);
 
         /// <summary>
         /// Stays null until the keypad's EnterNumberCommand dependency property is set. Each digit

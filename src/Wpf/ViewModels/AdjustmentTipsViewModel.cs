@@ -76,10 +76,10 @@ namespace Plugin.App.Wpf.ViewModels
             // collections the view is bound to.
             LoadCommand = ReactiveCommand.CreateFromObservable(LoadObservable);
 
-            var loadDisposable = new CompositeDisposable();
+            _disposables = new CompositeDisposable();
 
             // Load failures are only logged, so the screen stays open with whatever status it had.
-            loadDisposable.Add(
+            _disposables.Add(
                 LoadCommand.ThrownExceptions.Subscribe(ex =>
                 {
                     _logger.Error(ex, ex.Message);
@@ -88,14 +88,14 @@ namespace Plugin.App.Wpf.ViewModels
             // Searches only once exactly four digits are entered. The 500 ms throttle waits for
             // input to settle before the length is checked, so a fast fourth keypress followed by
             // an edit searches nothing.
-            loadDisposable.Add(
+            _disposables.Add(
                 this.WhenAnyValue(x => x.CardCode)
                     .Throttle(TimeSpan.FromMilliseconds(500))
                     .Where(x => !string.IsNullOrWhiteSpace(x) && x.Length == 4)
                     .Subscribe(x => SearchObservable(x)));
 
             // An emptied card field resets the selection, the tip and the result list.
-            loadDisposable.Add(
+            _disposables.Add(
                 this.WhenAnyValue(x => x.CardCode)
                     .Where(x => string.IsNullOrWhiteSpace(x))
                     .Subscribe(_ => ClearObservable()));
@@ -103,15 +103,13 @@ namespace Plugin.App.Wpf.ViewModels
             // Selecting a payment copies its digits and current tip into the fields, so the keypad
             // then edits that tip. Clearing the selection (null) resets both fields to empty and
             // zero.
-            loadDisposable.Add(
+            _disposables.Add(
                 this.WhenAnyValue(x => x.SelectedPayment)
                     .Subscribe(x =>
                     {
                         CardCode = x?.CardLast4 ?? string.Empty;
                         Tips = x?.Tip ?? decimal.Zero;
                     }));
-
-            _disposables = loadDisposable;
 
             // Adjusting is enabled only while a payment is selected. AdjustTips still checks for
             // null because the selection can change before the command runs.
@@ -240,7 +238,7 @@ namespace Plugin.App.Wpf.ViewModels
                     {
                         var response = _dialogService.ShowYesNo(
                             string.Empty,
-                            $"Are you sure you want to proceed with the payment?\n{$@"Tip amount {Tips:F2}"}",
+                            $"Are you sure you want to proceed with the payment?\nTip amount {Tips:F2}",
                             "Yes",
                             "No");
 

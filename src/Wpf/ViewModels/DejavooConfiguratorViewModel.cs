@@ -32,7 +32,7 @@ namespace Plugin.App.Wpf.ViewModels
     /// </summary>
     public class DejavooConfiguratorViewModel : ReactiveObject, IRoutableViewModel
     {
-        private readonly System.Reactive.Disposables.CompositeDisposable _disposables;
+        private readonly CompositeDisposable _disposables;
         private readonly ILogger _logger;
         private readonly BaseConfigurationService<DejavooConfig> _configurationService;
         private readonly IDialogService _dialogService;
@@ -54,15 +54,15 @@ namespace Plugin.App.Wpf.ViewModels
 
         public ICommand RemoveTerminalIdCommand { get; }
 
-        public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> AddTerminalCommand { get; }
-        public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> LoadConfigCommand { get; }
-        public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> SaveConfigCommand { get; }
+        public ReactiveCommand<Unit, Unit> AddTerminalCommand { get; }
+        public ReactiveCommand<Unit, Unit> LoadConfigCommand { get; }
+        public ReactiveCommand<Unit, Unit> SaveConfigCommand { get; }
 
         /// <summary>
         /// Assumes the router view is a Window; otherwise the cast yields null and creating the
         /// command fails.
         /// </summary>
-        public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> CloseCommand => ReactiveCommand.Create(((HostScreen as AppRouterScreen)!.View as Window).Close);
+        public ReactiveCommand<Unit, Unit> CloseCommand => ReactiveCommand.Create(((HostScreen as AppRouterScreen)!.View as Window).Close);
 
         public DejavooConfiguratorViewModel(ILogger logger, BaseConfigurationService<DejavooConfig> configurationService, IScreen screen, IDialogService dialogService, IViewManager viewManager)
         {
@@ -75,21 +75,19 @@ namespace Plugin.App.Wpf.ViewModels
             LoadConfigCommand = ReactiveCommand.CreateFromObservable(LoadConfig);
             SaveConfigCommand = ReactiveCommand.CreateFromObservable(SaveConfig);
             
-            var d = new System.Reactive.Disposables.CompositeDisposable();
+            _disposables = new CompositeDisposable();
 
-            d.Add(
+            _disposables.Add(
                 LoadConfigCommand.ThrownExceptions.Subscribe(ex =>
                 {
                     _logger.Error(ex, ex.Message);
                 }));
 
-            d.Add(
+            _disposables.Add(
                 SaveConfigCommand.ThrownExceptions.Subscribe(ex =>
                 {
                     _logger.Error(ex, ex.Message);
                 }));
-
-            _disposables = d;
 
             // Removal edits only the in-memory list. Nothing is persisted until SaveConfig.
             RemoveTerminalIdCommand = ReactiveCommand.Create<DejavooTerminal>(item => Terminals.Remove(item));
