@@ -10,7 +10,7 @@ using Resto.Front.Api;
 using Resto.Front.Api.Attributes;
 using Serilog;
 
-[assembly: AssemblyVersion("0.1.1.26")]
+[assembly: AssemblyVersion(GeneralConstantsService.Version)]
 namespace Plugin
 {
     [PluginLicenseModuleId(21016318)]

@@ -134,10 +134,10 @@ namespace Plugin.App.Wpf.Views
             });
             // The theme is applied only when the locator and resource service are available;
             // otherwise the view keeps its default resources.
-            var container = Locator.Current;
-            if (container == null) return;
-            var resources = container.GetService<Sdk.Wpf.Services.ResourceService>();
-            resources?.SetTheme(Resources);
+            var locator = Locator.Current;
+            if (locator == null) return;
+            var resourceService = locator.GetService<Sdk.Wpf.Services.ResourceService>();
+            resourceService?.SetTheme(Resources);
         }
 
         public AdjustmentTipsViewModel ViewModel
